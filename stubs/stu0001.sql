@@ -1,0 +1,26 @@
+-- Stand-in for the school's MIS database: the one table that MIS Quick Search reads,
+-- with only the columns its query uses. styear is the school year as four digits, e.g. '2627'.
+CREATE TABLE public.stu0001 (
+    stsidno text,
+    styear text,
+    stfname text,
+    stlname text,
+    ststuemail text,
+    staddress1 text,
+    staddress2 text,
+    stzip text,
+    sthphone text,
+    sthphone1 text,
+    stmfname text,
+    stmcellph text,
+    stmcellph1 text,
+    stmemail text,
+    stffname text,
+    stfcellph text,
+    stfcellph1 text,
+    stfemail text,
+    stgfname text,
+    stgcellph text,
+    stgcellph1 text,
+    stgemail text
+);
