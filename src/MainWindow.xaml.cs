@@ -112,7 +112,7 @@ public partial class MainWindow : System.Windows.Window
                                   + (!string.IsNullOrEmpty(reader.GetString(6))
                                       ? reader.GetString(6).Trim() + ", " : string.Empty)
                                   + (!string.IsNullOrEmpty(reader.GetString(7))
-                                      ? "(" + reader.GetString(7).Trim() + ")- " : string.Empty)
+                                      ? "(" + reader.GetString(7).Trim() + ")-" : string.Empty)
                                   + (!string.IsNullOrEmpty(reader.GetString(8))
                                       ? reader.GetString(8).Trim() + " " : string.Empty)
                                   + (!string.IsNullOrEmpty(reader.GetString(9))
