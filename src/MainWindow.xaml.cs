@@ -43,7 +43,7 @@ public partial class MainWindow : System.Windows.Window
         var ddb = ConfigurationManager.AppSettings["ddb"];
         
         var connString = $"Host={serv};Username={log};Password={pw};Database={ddb}";
-        var conn = new NpgsqlConnection(connString);
+        await using var conn = new NpgsqlConnection(connString);
         // Split on a single space only, so "Jo  D" (two spaces) gives three tokens and fails the
         // two-token check.
         var nameSplit = StudentName.Text.Split(' ');
