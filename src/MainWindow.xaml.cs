@@ -93,7 +93,7 @@ public partial class MainWindow : System.Windows.Window
         // Doe". A "%" or "_" typed by the user also acts as a wildcard.
         cmd.Parameters.AddWithValue("first", nameSplit[0] + "%");
         cmd.Parameters.AddWithValue("last", nameSplit[1] + "%");
-        var reader = await cmd.ExecuteReaderAsync();
+        await using var reader = await cmd.ExecuteReaderAsync();
         
         while (await reader.ReadAsync())
         {
