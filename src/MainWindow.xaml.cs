@@ -29,7 +29,7 @@ public partial class MainWindow : System.Windows.Window
     /// first match. Only an input of exactly two space-separated tokens is queried; any other count
     /// leaves Temp empty and shows the usage message.
     /// </summary>
-    private async Task DoTheThing()
+    private async Task SearchStudents()
     {
         Temp.Clear();
         TheCount = 0;
@@ -168,7 +168,7 @@ public partial class MainWindow : System.Windows.Window
 
     private async void SearchButton_Click(object sender, RoutedEventArgs e)
     {
-        await DoTheThing();
+        await SearchStudents();
     }
 
     private void NextButton_OnClick(object sender, RoutedEventArgs e)

@@ -17,7 +17,7 @@ public class SearchTest
 {
     private static readonly string Src = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src");
 
-    // The string literals that DoTheThing passes to new NpgsqlCommand, joined.
+    // The string literals that SearchStudents passes to new NpgsqlCommand, joined.
     private static string Query()
     {
         var code = File.ReadAllText(Path.Combine(Src, "MainWindow.xaml.cs"));
@@ -26,7 +26,7 @@ public class SearchTest
         return string.Concat(Regex.Matches(call, "\"([^\"]*)\"").Select(m => m.Groups[1].Value));
     }
 
-    // App.config's four keys, in the connection string that DoTheThing builds.
+    // App.config's four keys, in the connection string that SearchStudents builds.
     private static string ConnString()
     {
         var settings = XDocument.Load(Path.Combine(Src, "App.config")).Descendants("add")
