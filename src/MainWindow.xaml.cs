@@ -16,8 +16,8 @@ namespace MISQuickSearch;
 /// </summary>
 public partial class MainWindow : System.Windows.Window
 {
-    private List<string> Temp = new();
-    private int TheCount;
+    private List<string> Matches = new();
+    private int MatchIndex;
 
     public MainWindow()
     {
@@ -25,14 +25,14 @@ public partial class MainWindow : System.Windows.Window
     }
 
     /// <summary>
-    /// Runs one search and replaces the whole result list, so Temp and TheCount start over at the
+    /// Runs one search and replaces the whole result list, so Matches and MatchIndex start over at the
     /// first match. Only an input of exactly two space-separated tokens is queried; any other count
-    /// leaves Temp empty and shows the usage message.
+    /// leaves Matches empty and shows the usage message.
     /// </summary>
     private async Task SearchStudents()
     {
-        Temp.Clear();
-        TheCount = 0;
+        Matches.Clear();
+        MatchIndex = 0;
 
 
         // These four appSettings keys must exist in the app config; they go into the connection
@@ -141,7 +141,7 @@ public partial class MainWindow : System.Windows.Window
                                       ? "Guardian Email: " + reader.GetString(20).Trim() + " " : string.Empty);
             // Rows are kept in query order, which is first name descending, and that is the order
             // Next and the arrow keys walk through.
-            Temp.Add(textString);
+            Matches.Add(textString);
         }
         }
         else
@@ -152,17 +152,17 @@ public partial class MainWindow : System.Windows.Window
 
         // The first match is shown and copied at once, so the clipboard always holds whatever is
         // on screen.
-        if (!Temp.Any())
+        if (!Matches.Any())
         {
             Statement.Text = "(ಥ﹏ಥ) Sorry I don't See anything";
         }
         else
         {
-            Statement.Text = Temp[TheCount];
-            Clipboard.SetText(Temp[TheCount]);
+            Statement.Text = Matches[MatchIndex];
+            Clipboard.SetText(Matches[MatchIndex]);
 
-            Debug.WriteLine("Counter in func: {0}", TheCount);
-            Debug.WriteLine("Temp in func: {0}", Temp.Count);
+            Debug.WriteLine("MatchIndex in func: {0}", MatchIndex);
+            Debug.WriteLine("Matches in func: {0}", Matches.Count);
         }
     }
 
@@ -175,7 +175,7 @@ public partial class MainWindow : System.Windows.Window
 
     {
         // An empty list means either no search has run yet or the last search found nothing.
-        if (!Temp.Any())
+        if (!Matches.Any())
         {
             Statement.Text =
                 "(╯°□°）╯︵ ┻━┻You gotta give me more that that... I quit.... unless you say sorry and try again ♡ (￣З￣)";
@@ -183,19 +183,19 @@ public partial class MainWindow : System.Windows.Window
         else
         {
             //used to avoid indexing error on last item
-            if (Temp.Count > TheCount + 1)
+            if (Matches.Count > MatchIndex + 1)
             {
-                Debug.WriteLine("Temp: {0}", Temp.Count);
-                Debug.WriteLine("Counter: {0}", TheCount);
+                Debug.WriteLine("Matches: {0}", Matches.Count);
+                Debug.WriteLine("MatchIndex: {0}", MatchIndex);
 
 
                 // Moves forward only while another item exists. On the last match, Next does
                 // nothing, and the text and clipboard stay as they are.
-                TheCount += 1;
-                Debug.WriteLine(TheCount);
+                MatchIndex += 1;
+                Debug.WriteLine(MatchIndex);
 
-                Statement.Text = Temp[TheCount];
-                Clipboard.SetText(Temp[TheCount]);
+                Statement.Text = Matches[MatchIndex];
+                Clipboard.SetText(Matches[MatchIndex]);
             }
         }
     }
@@ -204,35 +204,35 @@ public partial class MainWindow : System.Windows.Window
     {
         if (e.Key == Key.Down)
         {
-            // The Down key follows the same bound as Next. For example, with 3 matches TheCount
+            // The Down key follows the same bound as Next. For example, with 3 matches MatchIndex
             // stops at 2.
-            if (Temp.Count <= TheCount + 1) return;
-            //don't let the NextResult pass the last index
-            if (Temp.Count < TheCount) return;
+            if (Matches.Count <= MatchIndex + 1) return;
+            //don't let the MatchIndex pass the last index
+            if (Matches.Count < MatchIndex) return;
 
             Debug.WriteLine(e);
-            TheCount += 1;
-            Debug.WriteLine(TheCount);
+            MatchIndex += 1;
+            Debug.WriteLine(MatchIndex);
 
-            Statement.Text = Temp[TheCount];
-            Clipboard.SetText(Temp[TheCount]);
+            Statement.Text = Matches[MatchIndex];
+            Clipboard.SetText(Matches[MatchIndex]);
         }
 
 
-        // Up stops at index 0. Because TheCount is reset on every search, it is always a valid
-        // index into Temp here.
-        if (e.Key == Key.Up && TheCount != 0)
+        // Up stops at index 0. Because MatchIndex is reset on every search, it is always a valid
+        // index into Matches here.
+        if (e.Key == Key.Up && MatchIndex != 0)
         {
-            //don't let the NextResult pass the last index
-            if (Temp.Count < TheCount) return;
+            //don't let the MatchIndex pass the last index
+            if (Matches.Count < MatchIndex) return;
 
             Debug.WriteLine(e);
-            TheCount -= 1;
-            Debug.WriteLine(TheCount);
+            MatchIndex -= 1;
+            Debug.WriteLine(MatchIndex);
 
 
-            Statement.Text = Temp[TheCount];
-            Clipboard.SetText(Temp[TheCount]);
+            Statement.Text = Matches[MatchIndex];
+            Clipboard.SetText(Matches[MatchIndex]);
         }
     }
 }
