@@ -7,14 +7,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Key = System.Windows.Input.Key;
 
 namespace MISQuickSearch;
 
 /// <summary>
 ///     Interaction logic for MainWindow.xaml
 /// </summary>
-public partial class MainWindow : System.Windows.Window
+public partial class MainWindow : Window
 {
     private List<string> Matches = new();
     private int MatchIndex;
